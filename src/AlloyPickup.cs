@@ -19,6 +19,9 @@ public class AlloyPickup : MonoBehaviour {
 	void Update () {
 		model.localPosition = new Vector3(0, 0.1f*Mathf.Sin(1.5f*Time.time), 0);
 		model.RotateAround(Vector3.up, Time.deltaTime);
+		if (owner != null && owner.isLocal && owner.dead) {
+			networkView.RPC ("Drop", RPCMode.All, owner.transform.position);
+		}
 	}
 
 	void OnTriggerStay(Collider collider){

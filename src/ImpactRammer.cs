@@ -75,8 +75,8 @@ public class ImpactRammer : Weapon {
 					UpdatePlayerList();
 					weaponParent.AddRecoil(Vector3.forward * 300);
 					weaponParent.AddTorque(Vector3.right * 50 + Vector3.forward * Random.Range(50f, 200f));
-					// There is no isLocal check here, unlike the full punch, so every client runs
-					// this damage call.
+					// Only the owner's copy deals the damage, as in the full punch.
+					if (isLocal)
 					foreach (PlayerInput player in players) {
 						if (!player.isLocal) {
 							Vector3 deltaPos = player.transform.position - transform.position;

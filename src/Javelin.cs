@@ -125,8 +125,6 @@ public class Javelin : Weapon
 
 			if (isLocal)
 			{
-				UpdatePlayerList();
-
 				RaycastHit hitInfo;
 				// The ray starts 1.5 units ahead of the previous position along the javelin and
 				// spans only this frame's movement.
@@ -254,6 +252,8 @@ public class Javelin : Weapon
 
 	private void BroadcastThrow()
 	{
+		// Built once a throw, so that a player hit by it is not hurt again.
+		UpdatePlayerList();
 		networkView.RPC("RemoteThrow", RPCMode.All, new object[] { transform.position, transform.forward });
 	}
 }

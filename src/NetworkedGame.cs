@@ -42,6 +42,7 @@ public class NetworkedGame : MonoBehaviour
     }
 
     public string playerName = "UnnamedPlayer";
+    public string debugJoinAddress = "192.168.1.109";
 	string ipString = string.Empty;
     public GameObject playerPrefab;
     public GameObject debugSpawnWeaponPrefab;
@@ -204,7 +205,7 @@ public class NetworkedGame : MonoBehaviour
 
 		if (!ingame && Input.GetKey(KeyCode.J) && Input.GetKey(KeyCode.D))
         {
-            Network.Connect("192.168.1.109", 25002);
+            Network.Connect(debugJoinAddress, 25002);
             SaveSettings();
         }
     }

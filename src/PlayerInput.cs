@@ -142,8 +142,8 @@ public class PlayerInput : MonoBehaviour {
 	}
 	
 	void Awake() {
-		
-		
+		// Buffered RemoteAlive calls can arrive before Start.
+		hitboxes = GetComponentsInChildren<Hitbox>();
 	}
 	
 	void Start () {
@@ -164,8 +164,6 @@ public class PlayerInput : MonoBehaviour {
 		if (dead) {
 			canSpawn = true;
 		}
-		
-		hitboxes = GetComponentsInChildren<Hitbox>();
 		
 		fpsCameraListener = fpsCamera.GetComponent<AudioListener>();
 		
@@ -370,7 +368,7 @@ public class PlayerInput : MonoBehaviour {
 		AddBuff(newBuff);
 	}
 	
-	private void AddBuff(Buff buff) {
+	public void AddBuff(Buff buff) {
 		if (HasBuff(buff.buffType)) {
 			int existingBuffIndex = GetBuffIndex(buff.buffType);
 			
@@ -446,7 +444,7 @@ public class PlayerInput : MonoBehaviour {
 	}
 	
 	public void BroadcastAlive() {
-		networkView.RPC("RemoteAlive", RPCMode.Others);
+		networkView.RPC("RemoteAlive", RPCMode.All);
 		if (spectatorCamera != null) {
 			Destroy(spectatorCamera.gameObject);
 		}
@@ -532,7 +530,7 @@ public class PlayerInput : MonoBehaviour {
 		fpsCamera.camera.fov = 80.0f;
 		spectatorCamera.fov = 80.0f;
 		
-		networkView.RPC("RemoteDie", RPCMode.Others, sourcePlayerViewID);
+		networkView.RPC("RemoteDie", RPCMode.All, sourcePlayerViewID);
 		motor.canControl = false;
 		
 		PlayerInput source = NetworkView.Find(sourcePlayerViewID).GetComponent<PlayerInput>();
@@ -607,7 +605,7 @@ public class PlayerInput : MonoBehaviour {
 	private void Respawn() {
 		SpawnPoint spawn = RandomSpawnPoint();
 		
-		if (game.gameMode.picking == GameMode.PlayerPickup.PICK) {
+		if (game.gameMode.picking == GameMode.WeaponPicking.full) {
 			SpawnPlayer(game.weaponPrefabs[game.weaponListEntry], spawn);
 		} else {
 			SpawnPlayer(game.gameMode.GetSpawnWeapon(), spawn);

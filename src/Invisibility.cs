@@ -1,0 +1,28 @@
+using UnityEngine;
+
+/// <summary>
+/// Hides the player's body from the other players while it lasts.
+/// </summary>
+public class Invisibility : Buff {
+
+	public Invisibility(PlayerInput player, float timeOffset, float duration) : base(player, Type.Invisibility, duration - timeOffset) {
+		resetable = true;
+	}
+
+	public override void OnApply() {
+		if (!player.isLocal) {
+			player.playerAnimation.SetVisible(false);
+		}
+	}
+
+	public override void OnOver() {
+		if (!player.isLocal && !player.dead) {
+			player.playerAnimation.SetVisible(true);
+		}
+	}
+
+	public static void BroadcastInstansiate(PlayerInput player, float duration) {
+		player.AddBuff(new Invisibility(player, 0f, duration));
+		player.BroadcastAddBuff(Type.Invisibility, duration);
+	}
+}
