@@ -393,6 +393,9 @@ public class PlayerInput : MonoBehaviour {
 	}
 	
 	public void RemoveBuffs() {
+		foreach (Buff buff in buffs) {
+			buff.OnOver();
+		}
 		buffs.Clear();
 	}
 	
@@ -412,7 +415,7 @@ public class PlayerInput : MonoBehaviour {
 	}
 	
 	public void BroadcastRemoveBuff(Buff.Type type) {
-		networkView.RPC("RemoteRemoveBuff", RPCMode.Others, Buff.GetBuffIndex(type));
+		networkView.RPC("RemoteRemoveBuff", RPCMode.All, Buff.GetBuffIndex(type));
 	}
 	
 	public void BroadcastAddBuff(Buff.Type type, params object[] constructorArgs) {
