@@ -61,7 +61,7 @@ static class Run {
 
 	// The screens printed, in order.
 	public static string[] Screens(string output) {
-		return output.Split("screen ").Skip(1).Select(s => s.Substring(0, s.IndexOf("\nscene ") < 0 ? s.Length : s.IndexOf("\nscene "))).ToArray();
+		return Regex.Split(output, "(?m)^screen ").Skip(1).Select(s => s.Substring(0, s.IndexOf("\nscene ") < 0 ? s.Length : s.IndexOf("\nscene "))).ToArray();
 	}
 
 	public static string Scene(string output) { return output.Substring(output.LastIndexOf("scene ")); }
