@@ -150,6 +150,8 @@ static class Program {
 				w.rightLaser = Laser(w.gameObject, "rightLaser");
 				w.centerLaser = Laser(w.gameObject, "centerLaser");
 				w.centerLaser.end.gameObject.AddComponent<ParticleSystem>();
+				// Heat that outruns the cooling, so that three bursts in a row overheat it.
+				w.overheatRate = 2f;
 			}),
 			WeaponPrefab<ImpactRammer>("ImpactRammer", null),
 			WeaponPrefab<Javelin>("Javelin", null),

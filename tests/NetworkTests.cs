@@ -18,7 +18,7 @@ public class NetworkTests {
 
 	[Fact]
 	public void JoiningFromTheList() {
-		string[] o = Run.Two(Run.Host + "wait 200\nscreen\n", "wait 60\nclick Join\nwait 2\nscreen\nclick Host's game | Deathmatch @ Arena\nwait 100\nscreen\nscene\nwait 150\n");
+		string[] o = Run.Many(Run.Host + "wait 200\nscreen\n", "wait 60\nclick Join\nwait 2\nscreen\nclick Host's game | Deathmatch @ Arena\nwait 100\nscreen\nscene\nwait 150\n");
 		string[] screens = Run.Screens(o[1]);
 		Assert.Contains("Button (130,10,400,20) Host's game | Deathmatch @ Arena", screens[0]);
 		Assert.Equal("Joiner joined the game.\\nHost joined the game.", Chat(screens[1]));
@@ -30,13 +30,13 @@ public class NetworkTests {
 	[InlineData("127.0.0.1")]
 	[InlineData("127.0.0.1:25002")]
 	public void ConnectingToAnAddress(string address) {
-		string[] o = Run.Two(Run.Host + "wait 200\n", "wait 60\nclick Connect to IP\nwait 1\nset 0 " + address + "\nclick Connect\nwait 100\nscreen\n");
+		string[] o = Run.Many(Run.Host + "wait 200\n", "wait 60\nclick Connect to IP\nwait 1\nset 0 " + address + "\nclick Connect\nwait 100\nscreen\n");
 		Assert.Equal("Joiner joined the game.\\nHost joined the game.", Chat(Run.Screens(o[1]).Last()));
 	}
 
 	[Fact]
 	public void DebugKeysHostAloneAndJoinTheSetAddress() {
-		string[] o = Run.Two("wait 2\nkey H\nkey D\nwait 30\nscreen\nscene\nwait 150\n", "wait 60\nkey J\nkey D\nwait 60\nscreen\n");
+		string[] o = Run.Many("wait 2\nkey H\nkey D\nwait 30\nscreen\nscene\nwait 150\n", "wait 60\nkey J\nkey D\nwait 60\nscreen\n");
 		Assert.Equal("Host joined the game.", Chat(Run.Screens(o[0]).Last()));
 		Assert.Contains("/WeaponParent/Railgun(Clone) ", Run.Scene(o[0]));
 		Assert.Equal("Joiner joined the game.\\nHost joined the game.", Chat(Run.Screens(o[1]).Last()));
@@ -44,7 +44,7 @@ public class NetworkTests {
 
 	[Fact]
 	public void ChatSendsNonEmptyMessages() {
-		string[] o = Run.Two(Run.Host + "wait 220\nscreen\n", Run.Join + "key Return\nwait 1\nset 0 hello\nwait 1\nkey Return\nwait 1\nkey Return\nwait 150\n");
+		string[] o = Run.Many(Run.Host + "wait 220\nscreen\n", Run.Join + "key Return\nwait 1\nset 0 hello\nwait 1\nkey Return\nwait 1\nkey Return\nwait 150\n");
 		Assert.EndsWith("Joiner joined the game.\\nJoiner: hello", Chat(Run.Screens(o[0]).Last()));
 	}
 
@@ -64,7 +64,7 @@ public class NetworkTests {
 
 	[Fact]
 	public void LeavingReturnsToTheMenuAndEndingLeavesTheList() {
-		string[] o = Run.Two(Run.Host + "wait 240\nscreen\nscene\nkey Escape\nwait 1\nclick Disconnect\nwait 30\n",
+		string[] o = Run.Many(Run.Host + "wait 240\nscreen\nscene\nkey Escape\nwait 1\nclick Disconnect\nwait 30\n",
 			Run.Join + "key Escape\nwait 1\nclick Disconnect\nwait 10\nscreen\nscene\nwait 200\nclick Join\nwait 2\nscreen\n");
 		string[] joiner = Run.Screens(o[1]);
 		Assert.Contains(") Host\n", joiner[0]);

@@ -8,7 +8,7 @@ public class PlayerTests {
 
 	[Fact]
 	public void PlayersSpawnAtSpawnPointsWithTheirWeaponInBothPrograms() {
-		string[] o = Run.Two(Run.Host + "wait 200\nscene\n", Run.Join + "screen\nscene\nwait 150\n");
+		string[] o = Run.Many(Run.Host + "wait 200\nscene\n", Run.Join + "screen\nscene\nwait 150\n");
 		string screen = Run.Screens(o[1]).Last();
 		Assert.Equal(100, Run.Health(screen));
 		Assert.Contains("Texture (624,344,32,32) crosshair", screen);
@@ -22,7 +22,7 @@ public class PlayerTests {
 
 	[Fact]
 	public void MovesAreFollowedInTheOtherProgram() {
-		string[] o = Run.Two(Run.Host + "wait 190\nscene\nwait 100\n", Run.Join + "axis Vertical 1\nwait 30\naxis Vertical 0\nwait 40\nscene\nhold Jump\nwait 10\nrelease Jump\nscene\nwait 100\n");
+		string[] o = Run.Many(Run.Host + "wait 190\nscene\nwait 100\n", Run.Join + "axis Vertical 1\nwait 30\naxis Vertical 0\nwait 40\nscene\nhold Jump\nwait 10\nrelease Jump\nscene\nwait 100\n");
 		string[] joiner = o[1].Split("scene arena").Skip(1).ToArray();
 		float[] walked = Run.Position(joiner[0], "\nPlayer(Clone)");
 		Assert.True(walked[2] < 1f, "walked to " + walked[2]);
@@ -33,7 +33,7 @@ public class PlayerTests {
 
 	[Fact]
 	public void SuicideShowsTheRagdollAndRespawns() {
-		string[] o = Run.Two(Run.Host + "wait 150\nscreen\n", Run.Join + "key K\nwait 10\nscene\nwait 180\nscreen\nscene\n");
+		string[] o = Run.Many(Run.Host + "wait 150\nscreen\n", Run.Join + "key K\nwait 10\nscene\nwait 180\nscreen\nscene\n");
 		Assert.EndsWith("Joiner suicided (Unknown)", Run.Screens(o[0]).Last().Split('\n').Last(l => l.StartsWith("Label (5,515")));
 		string[] scenes = o[1].Split("scene arena");
 		Assert.Contains("\nRagdoll(Clone) (0.00, 1.00, 5.00)", scenes[1]);
@@ -46,7 +46,7 @@ public class PlayerTests {
 	[Fact]
 	public void DamageAndKill() {
 		string fire = "hold Fire1\nwait 2\nrelease Fire1\n";
-		string[] o = Run.Two(Run.Host + Run.Arm("Revolver") + fire + "screen\nwait 30\n" + fire + "wait 10\nscreen\nwait 200\n", Run.Join + "wait 125\nscreen\nwait 240\nscreen\n");
+		string[] o = Run.Many(Run.Host + Run.Arm("Revolver") + fire + "screen\nwait 30\n" + fire + "wait 10\nscreen\nwait 200\n", Run.Join + "wait 125\nscreen\nwait 240\nscreen\n");
 		string[] host = Run.Screens(o[0]), joiner = Run.Screens(o[1]);
 		Assert.Contains(" hitIndicatorTexture", host[0]);
 		Assert.Contains(") Killed Joiner\n", host[1]);

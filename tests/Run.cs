@@ -49,14 +49,18 @@ static class Run {
 		return Start(script, dir ?? Temp(), "prefs.txt", 1, args).Result;
 	}
 
-	// The host and a joiner at once, each with its own settings; the joiner is named Joiner.
-	public static string[] Two(string host, string join) {
+	// The host and joiners at once, each with its own settings and name (Host, Joiner, Third); the seeds keep the
+	// joiner at B and the third player at A.
+	public static string[] Many(params string[] scripts) {
 		string dir = Temp();
-		File.WriteAllText(Path.Combine(dir, "host.txt"), "PlayerName\tHost\n");
-		File.WriteAllText(Path.Combine(dir, "join.txt"), "PlayerName\tJoiner\n");
-		Task<string> first = Start(host, dir, "host.txt", 9, "");
-		Task<string> second = Start(join, dir, "join.txt", 6, "");
-		return new string[] { first.Result, second.Result };
+		string[] names = { "Host", "Joiner", "Third" };
+		int[] seeds = { 9, 6, 18 };
+		Task<string>[] runs = new Task<string>[scripts.Length];
+		for (int i = 0; i < scripts.Length; i++) {
+			File.WriteAllText(Path.Combine(dir, names[i] + ".txt"), "PlayerName\t" + names[i] + "\n");
+			runs[i] = Start(scripts[i], dir, names[i] + ".txt", seeds[i], "");
+		}
+		return runs.Select(t => t.Result).ToArray();
 	}
 
 	// The screens printed, in order.

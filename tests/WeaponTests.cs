@@ -8,7 +8,7 @@ public class WeaponTests {
 	const string Close = "axis Vertical 1\nwait 52\naxis Vertical 0\nwait 40\n";
 
 	static int JoinerHealth(string hostScript, int frames = 200) {
-		string[] o = Run.Two(Run.Host + hostScript + "wait 150\n", Run.Join + "wait " + frames + "\nscreen\n");
+		string[] o = Run.Many(Run.Host + hostScript + "wait 150\n", Run.Join + "wait " + frames + "\nscreen\n");
 		return Run.Health(Run.Screens(o[1]).Last());
 	}
 
@@ -24,7 +24,7 @@ public class WeaponTests {
 
 	[Fact]
 	public void DisintegratorKills() {
-		string[] o = Run.Two(Run.Host + Run.Arm("Disintegrator") + Fire + "wait 150\n", Run.Join + "wait 200\n");
+		string[] o = Run.Many(Run.Host + Run.Arm("Disintegrator") + Fire + "wait 150\n", Run.Join + "wait 200\n");
 		Assert.Contains("WWW http://stats.example/stats/register/kill/Disintegrator/Host/Joiner/1000", o[1]);
 	}
 
