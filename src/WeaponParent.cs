@@ -51,7 +51,7 @@ public class WeaponParent : MonoBehaviour {
 	}
 
 	public void AddTorque(Vector3 v) {
-		torque += v * 0.001f;
+		torque += v * 0.01f;
 	}
 
 	public void SetSensitivityMultiplier(float x, float y) {
