@@ -35,12 +35,10 @@ namespace UnityEngine {
 
 	public class Light : Behaviour {
 		public Color color = Color.white;
-		public float intensity = 1f, range = 10f;
 	}
 
 	public class Camera : Behaviour {
 		public float fov = 60f;
-		public float fieldOfView { get { return fov; } set { fov = value; } }
 		// The first enabled camera tagged MainCamera.
 		public static Camera main {
 			get {

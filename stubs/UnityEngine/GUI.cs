@@ -28,9 +28,7 @@ namespace UnityEngine {
 
 	public class GUIContent {
 		public string text;
-		public Texture image;
 		public GUIContent(string text) { this.text = text; }
-		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
 	}
 
 	public class RectOffset {
@@ -129,7 +127,6 @@ namespace UnityEngine {
 
 		public static void SetNextControlName(string name) { nextName = name; }
 		public static void FocusControl(string name) { focus = name; }
-		public static string GetNameOfFocusedControl() { return focus ?? ""; }
 	}
 
 	public static class GUILayout {

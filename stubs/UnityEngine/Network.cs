@@ -34,7 +34,6 @@ namespace UnityEngine {
 	public struct NetworkViewID {
 		internal int ownerIndex, id;
 		internal NetworkViewID(int owner, int id) { ownerIndex = owner; this.id = id; }
-		public static NetworkViewID unassigned { get { return new NetworkViewID(); } }
 		public NetworkPlayer owner { get { return new NetworkPlayer(ownerIndex); } }
 		public bool isMine { get { return ownerIndex == Network.me; } }
 		public static bool operator ==(NetworkViewID a, NetworkViewID b) { return a.ownerIndex == b.ownerIndex && a.id == b.id; }
@@ -110,11 +109,9 @@ namespace UnityEngine {
 		public static float sendRate = 15f;
 		public static bool isMessageQueueRunning = true;
 		public static double time { get { return Stopwatch.GetTimestamp() / (double)Stopwatch.Frequency; } }
-		public static NetworkPeerType peerType { get { return peer; } }
 		public static bool isServer { get { return peer == NetworkPeerType.Server; } }
 		public static bool isClient { get { return peer == NetworkPeerType.Client; } }
 		public static NetworkPlayer player { get { return new NetworkPlayer(me); } }
-		public static NetworkPlayer[] connections { get { return peers.ConvertAll(p => new NetworkPlayer(p.player)).ToArray(); } }
 		public static bool HavePublicAddress() { return false; }
 		public static void SetLevelPrefix(int prefix) {}
 		public static void SetSendingEnabled(int group, bool enabled) {}

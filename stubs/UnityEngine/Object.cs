@@ -233,8 +233,6 @@ namespace UnityEngine {
 			if (t != null) t.children.Add(this);
 		}
 		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 		public Vector3 lossyScale { get { return parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl); } }
 
 		public Vector3 position {
@@ -257,11 +255,8 @@ namespace UnityEngine {
 			Vector3 v = Quaternion.Inverse(rotation) * (p - position);
 			return new Vector3(v.x / s.x, v.y / s.y, v.z / s.z);
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		// Unity 4's obsolete forms: the axis runs through the transform's position, the angle is in radians.
 		public void RotateAround(Vector3 axis, float angle) { rotation = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis) * rotation; }
 		public void RotateAroundLocal(Vector3 axis, float angle) { localRot = localRot * Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis); }
-		public void LookAt(Vector3 point) { rotation = Quaternion.LookRotation(point - position); }
-		public void LookAt(Transform target) { LookAt(target.position); }
 	}
 }
