@@ -207,7 +207,8 @@ static class Program {
 		GameObject body = Child(player, "Body");
 		body.AddComponent<Renderer>();
 		input.playerAnimation = body.AddComponent<PlayerAnimation>();
-		input.playerAnimation.ragdollPrefab = Prefab<Renderer>("Ragdoll");
+		input.playerAnimation.ragdollPrefab = Engine.Prefab("Ragdoll");
+		input.playerAnimation.ragdollPrefab.AddComponent<Renderer>();
 
 		input.fpsCamera = Child(player, "Camera", new Vector3(0, 0.7f, 0));
 		input.fpsCamera.tag = "MainCamera";

@@ -142,7 +142,7 @@ public class PlayerInput : MonoBehaviour {
 	}
 	
 	void Awake() {
-		// Buffered RemoteAlive calls can arrive before Start.
+		// RemoteAlive can come in with the player's creation, before Start.
 		hitboxes = GetComponentsInChildren<Hitbox>();
 	}
 	
