@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine {
-	[AttributeUsage(AttributeTargets.Field)]
-	public class SerializeField : Attribute {}
-
 	public class Object {
 		[NonSerialized] string objName = "";
 		[NonSerialized] internal bool destroyed;
@@ -43,7 +40,8 @@ namespace UnityEngine {
 			return all.Length > 0 ? all[0] : null;
 		}
 
-		// Clones the whole hierarchy; fields that point into it point into the clone, the rest is shared.
+		// Clones the whole hierarchy: the engine's state and the scripts' public fields are copied, and fields that
+		// point into the hierarchy point into the clone; prefabs, clips and textures are shared.
 		internal static Object Clone(Object original, Vector3? position, Quaternion rotation, Action<GameObject> beforeAwake) {
 			GameObject source = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -80,7 +78,7 @@ namespace UnityEngine {
 			for (Type t = source.GetType(); t != typeof(Object); t = t.BaseType) {
 				bool engine = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsNotSerialized || !engine && !f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
+					if (f.IsNotSerialized || !engine && !f.IsPublic) continue;
 					f.SetValue(target, CopyValue(f.GetValue(source), map));
 				}
 			}
