@@ -17,7 +17,7 @@ namespace UnityEngine {
 		internal static int building = -1;
 		static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		static Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
-		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		static int levelToLoad = -1;
 		static Stopwatch clock = Stopwatch.StartNew();
 		static double nextFrame;
@@ -79,15 +79,14 @@ namespace UnityEngine {
 
 		// A message is found by name on the most derived class, any visibility, with or without its parameters.
 		internal static MethodInfo Method(Type type, string name) {
-			string key = type.FullName + "." + name;
 			MethodInfo m;
-			if (methods.TryGetValue(key, out m)) return m;
+			if (methods.TryGetValue((type, name), out m)) return m;
 			for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType) {
 				foreach (MethodInfo candidate in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (candidate.Name == name) m = candidate;
 				}
 			}
-			methods[key] = m;
+			methods[(type, name)] = m;
 			return m;
 		}
 
