@@ -76,9 +76,8 @@ public class ImpactRammer : Weapon {
 					weaponParent.AddRecoil(Vector3.forward * 300);
 					weaponParent.AddTorque(Vector3.right * 50 + Vector3.forward * Random.Range(50f, 200f));
 					// Only the owner's copy deals the damage, as in the full punch.
-					if (isLocal)
 					foreach (PlayerInput player in players) {
-						if (!player.isLocal) {
+						if (isLocal && !player.isLocal) {
 							Vector3 deltaPos = player.transform.position - transform.position;
 							float cos = Vector3.Dot(deltaPos.normalized, transform.forward);
 							if (cos > cosAngle && deltaPos.magnitude < range) {
