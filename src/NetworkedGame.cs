@@ -522,6 +522,13 @@ public class NetworkedGame : MonoBehaviour
 
     void OnPlayerConnected(NetworkPlayer player)
     {
+        foreach (PlayerInput p in (PlayerInput[])FindObjectsOfType(typeof(PlayerInput)))
+        {
+            if (!p.dead)
+            {
+                p.networkView.RPC("RemoteAlive", player);
+            }
+        }
     }
 
     public void SaveSettings()

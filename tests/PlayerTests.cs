@@ -56,4 +56,13 @@ public class PlayerTests {
 		Assert.Contains("WWW http://stats.example/stats/register/kill/Revolver/Host/Joiner/52\n", o[1]);
 		Assert.Equal(100, Run.Health(joiner[1]));
 	}
+
+	[Fact]
+	public void JoinerHurtsAndKillsAPlayerWhoSpawnedBeforeTheJoin() {
+		string fire = "hold Fire1\nwait 2\nrelease Fire1\n";
+		string[] o = Run.Many(Run.Host + "wait 310\nscreen\nwait 200\n", Run.Join + Run.Arm("Revolver") + fire + "wait 60\n" + fire + "wait 10\nscreen\n");
+		Assert.Equal(48, Run.Health(Run.Screens(o[0]).Last()));
+		Assert.Contains("WWW http://stats.example/stats/register/kill/Revolver/Joiner/Host/52\n", o[0]);
+		Assert.Contains("Joiner killed Host (Revolver)", Run.Screens(o[1]).Last());
+	}
 }
