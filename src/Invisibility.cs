@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Hides the player's body from the other players while it lasts.
+/// Hides the player's body and the weapon in hand from the other players while it lasts.
 /// </summary>
 public class Invisibility : Buff {
 
@@ -11,13 +11,20 @@ public class Invisibility : Buff {
 
 	public override void OnApply() {
 		if (!player.isLocal) {
-			player.playerAnimation.SetVisible(false);
+			SetVisible(false);
 		}
 	}
 
 	public override void OnOver() {
 		if (!player.isLocal && !player.dead) {
-			player.playerAnimation.SetVisible(true);
+			SetVisible(true);
+		}
+	}
+
+	void SetVisible(bool visible) {
+		player.playerAnimation.SetVisible(visible);
+		foreach (Renderer r in player.weaponParent.GetComponentsInChildren<Renderer>()) {
+			r.enabled = visible;
 		}
 	}
 

@@ -22,12 +22,13 @@ public class ModeTests {
 
 	[Fact]
 	public void CloakHidesTheHolderUntilTheStabThatBreaksItDealsDouble() {
-		// The host respawns once the joiner is in, so that the joiner's program has it alive.
-		string[] o = Run.Many(Run.Host + "key K\nwait 190\naxis Vertical 1\nwait 52\naxis Vertical 0\nwait 40\nhold Fire2\nwait 2\nrelease Fire2\nwait 60\nhold Fire1\nwait 2\nrelease Fire1\nwait 200\n",
+		string[] o = Run.Many(Run.Host + "wait 191\naxis Vertical 1\nwait 52\naxis Vertical 0\nwait 40\nhold Fire2\nwait 2\nrelease Fire2\nwait 60\nhold Fire1\nwait 2\nrelease Fire1\nwait 200\n",
 			Run.Join + "wait 245\nscene\nwait 60\nscreen\nscene\nwait 60\n");
 		string[] scenes = o[1].Split("scene arena");
 		Assert.Matches(@"\nPlayer\(Clone\)/Body \([^)]*\) hidden", scenes[1]);
+		Assert.Matches(@"\nPlayer\(Clone\)/Camera/WeaponParent/Dagger\(Clone\) \([^)]*\) hidden", scenes[1]);
 		Assert.DoesNotMatch(@"\nPlayer\(Clone\)/Body \([^)]*\) hidden", scenes[2]);
+		Assert.DoesNotMatch(@"\nPlayer\(Clone\)/Camera/WeaponParent/Dagger\(Clone\) \([^)]*\) hidden", scenes[2]);
 		Assert.Equal(20, Run.Health(Run.Screens(o[1]).Last()));
 	}
 
