@@ -13,7 +13,7 @@ static class Program {
 
 	static int Main(string[] args) {
 		GameObject[] weapons = Weapons();
-		GameObject deathmatch = GameModePrefab<GameMode>("Deathmatch", "Arena", "Courtyard");
+		GameObject deathmatch = GameModePrefab<GameMode>("Deathmatch", "Arena", "Courtyard", "Hangar");
 		GameObject gentlemen = GameModePrefab<HonourableGentlemen>("HonourableGentlemen", "Landing Zone");
 		GameObject vtol = Engine.Prefab("VTOL");
 		vtol.AddComponent<Renderer>();

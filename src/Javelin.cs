@@ -157,7 +157,7 @@ public class Javelin : Weapon
 		if (flying || onGround)
 		{
 			respawnTimeout += Time.deltaTime;
-			if (respawnTimeout > respawnTime)
+			if (respawnTimeout > respawnTime && isLocal)
 				BroadcastPickup();
 		}
 	}

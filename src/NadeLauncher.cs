@@ -51,9 +51,9 @@ public class NadeLauncher : Weapon
 
 	private void BroadcastFire()
 	{
-		Vector3 horizontalSpeed = Vector3.Project(weaponParent.player.GetVelocity(), weaponParent.transform.up);
-		// Keeps only the horizontal part of that projection; the 5 units of upward velocity give
-		// every shot a lob.
+		Vector3 horizontalSpeed = weaponParent.player.GetVelocity();
+		// Keeps only the horizontal part of the player's velocity; the 5 units of upward velocity
+		// give every shot a lob.
 		horizontalSpeed.y = 0;
 		networkView.RPC("RemoteFire", RPCMode.All, new object[] { muzzle.position, transform.forward * projectileSpeed + horizontalSpeed + Vector3.up * 5 });
 	}

@@ -167,10 +167,6 @@ public class NetworkedGame : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.Return))
         {
             Debug.Log("Enter pressed!");
-            if (!writeChatMessage)
-            {
-                writeChatMessage = true;
-            }
         }
 
         if (Input.GetKeyDown(KeyCode.Escape) || Input.GetKeyDown(KeyCode.F1))
@@ -221,6 +217,8 @@ public class NetworkedGame : MonoBehaviour
 				}
 				chatMessage = string.Empty;
 				writeChatMessage = false;
+			} else {
+				writeChatMessage = true;
 			}
 		}
 		
@@ -308,11 +306,11 @@ public class NetworkedGame : MonoBehaviour
 					    !int.TryParse (raw [0], out modeIndex) ||
 					    !int.TryParse (raw [1], out mapIndex) ||
 					    modeIndex < 0 || modeIndex >= gameModeList.Length ||
-					    mapIndex < 0 || mapIndex >= levelList.Length) {
+					    mapIndex < 0 || mapIndex >= gameModes [modeIndex].GetComponent<GameMode> ().levels.Count) {
 						continue;
 					}
 					string mode = gameModeList [modeIndex];
-					string map = levelList [mapIndex];
+					string map = gameModes [modeIndex].GetComponent<GameMode> ().levels [mapIndex].name;
 					if (GUILayout.Button (d.gameName + " | " +
 				    	mode + " @ " + map)) {
 						Network.Connect (d);
@@ -329,8 +327,9 @@ public class NetworkedGame : MonoBehaviour
 				ipString = GUI.TextField (new Rect (5, 20, 290, 30), ipString);
 				if (GUI.Button (new Rect (50, 60, 200, 35), "Connect")) {
 					string[] split = ipString.Split (':');
-					if (split.Length == 2) {
-						Network.Connect (split [0], int.Parse(split [1]));
+					int port;
+					if (split.Length == 2 && int.TryParse (split [1], out port)) {
+						Network.Connect (split [0], port);
 					} else {
 						Network.Connect (ipString, 25002);
 					}
@@ -409,6 +408,9 @@ public class NetworkedGame : MonoBehaviour
     void StartServer(string name, int _gameModeIndex, int levelIndex, bool registered)
     {
         gameModeIndex = _gameModeIndex;
+        gameModeListEntry = _gameModeIndex;
+        UpdateMapList(0);
+        levelListEntry = levelIndex;
 
         Network.InitializeServer(8, 25002, !Network.HavePublicAddress());
 

@@ -304,7 +304,7 @@ public class PlayerInput : MonoBehaviour {
 				BroadcastDie(sourcePlayer, weaponIndex);
 				if (sourcePlayer != networkView.viewID) {
 					PlayerInput source_ = NetworkView.Find(sourcePlayer).GetComponent<PlayerInput>();
-					string url = "http://stats.example/stats/register/kill/" + Weapon.Name(weaponIndex) + "/" + source_.name + "/" + name + "/" + damage;
+					string url = "http://stats.example/stats/register/kill/" + Weapon.Name(weaponIndex) + "/" + Uri.EscapeDataString(source_.name) + "/" + Uri.EscapeDataString(name) + "/" + damage;
 					statsPost = new WWW(url);
 				}
 			}
@@ -496,7 +496,7 @@ public class PlayerInput : MonoBehaviour {
 		Weapon[] weapons = weaponParent.GetComponentsInChildren<Weapon>();
 		
 		foreach(Weapon w in weapons) {
-			Destroy(weapon.gameObject);
+			Destroy(w.gameObject);
 			Destroy(w);
 		}
 		

@@ -4,7 +4,7 @@ using Xunit;
 
 // Buffs, the two game modes and the alloy.
 public class ModeTests {
-	const string Gentlemen = "wait 2\nclick Host\nclick Deathmatch\nwait 1\nclick HonourableGentlemen\nwait 1\nclick Start Server\nwait 30\n";
+	public const string Gentlemen = "wait 2\nclick Host\nclick Deathmatch\nwait 1\nclick HonourableGentlemen\nwait 1\nclick Start Server\nwait 30\n";
 
 	static string Score(string screen, string name) {
 		string[] lines = screen.Split('\n');

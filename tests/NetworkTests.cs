@@ -26,6 +26,12 @@ public class NetworkTests {
 		Assert.EndsWith("Joiner joined the game.", Chat(Run.Screens(o[0]).Last()));
 	}
 
+	[Fact]
+	public void ListNamesTheMapFromTheHostsOwnMode() {
+		string[] o = Run.Many(ModeTests.Gentlemen + "wait 200\n", "wait 60\nclick Join\nwait 2\nscreen\n");
+		Assert.Contains("Button (130,10,400,20) Host's game | HonourableGentlemen @ Landing Zone", Run.Screens(o[1])[0]);
+	}
+
 	[Theory]
 	[InlineData("127.0.0.1")]
 	[InlineData("127.0.0.1:25002")]
@@ -44,8 +50,10 @@ public class NetworkTests {
 
 	[Fact]
 	public void ChatSendsNonEmptyMessages() {
-		string[] o = Run.Many(Run.Host + "wait 220\nscreen\n", Run.Join + "key Return\nwait 1\nset 0 hello\nwait 1\nkey Return\nwait 1\nkey Return\nwait 150\n");
+		string[] o = Run.Many(Run.Host + "wait 220\nscreen\n", Run.Join + "key Return\nwait 1\nkey Return\nwait 1\nkey Return\nwait 1\nset 0 hello\nwait 1\nkey Return\nwait 1\nscreen\nwait 150\n");
 		Assert.EndsWith("Joiner joined the game.\\nJoiner: hello", Chat(Run.Screens(o[0]).Last()));
+		// Enter sends and closes the entry.
+		Assert.DoesNotContain("TextField#0 (5,490,300,20)", Run.Screens(o[1]).Last());
 	}
 
 	[Fact]

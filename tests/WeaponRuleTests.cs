@@ -1,7 +1,8 @@
 using System.Linq;
 using Xunit;
 
-// The rules the weapons rest on: reloads, cooldowns, charge, overheat, focus and the charged punch.
+// The rules the weapons rest on: reloads, cooldowns, charge, overheat, focus, the grenade's sideways speed and the
+// charged punch.
 public class WeaponRuleTests {
 	const string Down = "axis Mouse Y -10\nwait 1\naxis Mouse Y 0\n";
 	const string Up = "axis Mouse Y 10\nwait 1\naxis Mouse Y 0\n";
@@ -47,6 +48,13 @@ public class WeaponRuleTests {
 		int[] stars = Count(o[0], "ShurikenProjectile");
 		Assert.Equal(3, stars[0]);
 		Assert.InRange(stars[1], 4, 10);
+	}
+
+	[Fact]
+	public void GrenadeKeepsTheShootersSidewaysSpeed() {
+		string scene = Run.Scene(Run.One(Run.Host + Run.Arm("NadeLauncher") + "axis Horizontal 1\nwait 30\n" + Click + "wait 20\nscene\n"));
+		float player = Run.Position(scene, "\nPlayer(Clone)")[0], nade = Run.Position(scene, "\nNadeProjectile(Clone)")[0];
+		Assert.True(player > 5f && nade > player - 1f, "player " + player + ", grenade " + nade);
 	}
 
 	[Fact]
