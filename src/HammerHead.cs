@@ -53,23 +53,17 @@ public class HammerHead : Weapon {
 		canFire = time > fireDuration * 1.1f;
 
 		//handle overheating
-		{
-			{
-				{
-					overheat -= Time.deltaTime * overheatDissipationRate;
-					overheat = Mathf.Clamp01(overheat);
+		overheat -= Time.deltaTime * overheatDissipationRate;
+		overheat = Mathf.Clamp01(overheat);
 
-					// Only the owner clears overheating; others receive it through
-					// OnSerializeNetworkView.
-					if (isLocal)
-						if (overheating)
-							if (overheat == 0)
-								overheating = false;
+		// Only the owner clears overheating; others receive it through
+		// OnSerializeNetworkView.
+		if (isLocal)
+			if (overheating)
+				if (overheat == 0)
+					overheating = false;
 
-					smoke.enableEmission = overheating;
-				}
-			}
-		}
+		smoke.enableEmission = overheating;
 
 		// Puts back the look sensitivity that was lowered when the center beam started.
 		if (!wasFiring && canFire) {
@@ -137,43 +131,33 @@ public class HammerHead : Weapon {
 				leftLaser.end.position = muzzle.transform.position + leftDir * 500;
 			}
 
-			{
-				{
-					{
-						{
-							{
-								if (enableCenterLaser) {
-									// Heat builds at overheatRate but also drains at the
-									// dissipation rate earlier in this frame, so the net rise is
-									// the difference.
-									overheat += overheatRate * Time.deltaTime;
+			if (enableCenterLaser) {
+				// Heat builds at overheatRate but also drains at the
+				// dissipation rate earlier in this frame, so the net rise is
+				// the difference.
+				overheat += overheatRate * Time.deltaTime;
 
-									if (isLocal)
-										if (overheat >= 1)
-											overheating = true;
+				if (isLocal)
+					if (overheat >= 1)
+						overheating = true;
 
-									if (Physics.Raycast(new Ray(muzzle.transform.position, muzzle.transform.forward), out hitInfo, 500, hitLayers)) {
-										centerLaser.end.position = hitInfo.point;
-										centerLaser.end.rotation = Quaternion.LookRotation(hitInfo.normal);
-										centerLaser.end.particleSystem.enableEmission = true;
+				if (Physics.Raycast(new Ray(muzzle.transform.position, muzzle.transform.forward), out hitInfo, 500, hitLayers)) {
+					centerLaser.end.position = hitInfo.point;
+					centerLaser.end.rotation = Quaternion.LookRotation(hitInfo.normal);
+					centerLaser.end.particleSystem.enableEmission = true;
 
-										PlayerInput playerHit = Hitbox.GetPlayerInstance(hitInfo);
-										if (isLocal)
-											if (playerHit != null)
-												if (!hitPlayers.Contains(playerHit)) {
-													playerHit.DamagePlayer(weaponParent.player, Weapon.WeaponType.Hammerhead, hitInfo.point - muzzle.transform.forward * 2, baseDamage);
-													hitPlayers.Add(playerHit);
-												}
-									}
-									else {
-										centerLaser.end.position = muzzle.transform.position + muzzle.transform.forward * 500;
-										centerLaser.end.rotation = Quaternion.identity;
-										centerLaser.end.particleSystem.enableEmission = false;
-									}
-								}
+					PlayerInput playerHit = Hitbox.GetPlayerInstance(hitInfo);
+					if (isLocal)
+						if (playerHit != null)
+							if (!hitPlayers.Contains(playerHit)) {
+								playerHit.DamagePlayer(weaponParent.player, Weapon.WeaponType.Hammerhead, hitInfo.point - muzzle.transform.forward * 2, baseDamage);
+								hitPlayers.Add(playerHit);
 							}
-						}
-					}
+				}
+				else {
+					centerLaser.end.position = muzzle.transform.position + muzzle.transform.forward * 500;
+					centerLaser.end.rotation = Quaternion.identity;
+					centerLaser.end.particleSystem.enableEmission = false;
 				}
 			}
 

@@ -153,34 +153,26 @@ public class ImpactRammer : Weapon {
 			charge = Mathf.MoveTowards(charge, 0, chargeSpeed * Time.deltaTime);
 		}
 
-		{
-			{
-				{
-					{
-						if (isLocal && isFlying) {
-							foreach (PlayerInput player in players) {
-								if (!player.isLocal) {
-									Vector3 deltaPos = player.transform.position - transform.position;
-									float cos = Vector3.Dot(deltaPos.normalized, transform.forward);
-									if (cos > cosAngle && deltaPos.magnitude < range) {
-										player.Pushback(transform.forward * weaponParent.player.GetVelocity().magnitude * 0.5f);
-										player.DamagePlayer(weaponParent.player, Weapon.WeaponType.ImpactRammer, transform.position, Mathf.FloorToInt(baseDamage + chargeDamage * charge));
-										// Removed so the same player is hit only once per flight;
-										// the break also stops the loop right after the list
-										// changes.
-										players.Remove(player);
-										break;
-									}
-								}
-							}
-						}
-						// Must stay last so the edge checks above compare against the previous
-						// frame.
-						oldFirePrimary = firePrimary;
-						oldFireSecondary = fireSecondary;
+		if (isLocal && isFlying) {
+			foreach (PlayerInput player in players) {
+				if (!player.isLocal) {
+					Vector3 deltaPos = player.transform.position - transform.position;
+					float cos = Vector3.Dot(deltaPos.normalized, transform.forward);
+					if (cos > cosAngle && deltaPos.magnitude < range) {
+						player.Pushback(transform.forward * weaponParent.player.GetVelocity().magnitude * 0.5f);
+						player.DamagePlayer(weaponParent.player, Weapon.WeaponType.ImpactRammer, transform.position, Mathf.FloorToInt(baseDamage + chargeDamage * charge));
+						// Removed so the same player is hit only once per flight;
+						// the break also stops the loop right after the list
+						// changes.
+						players.Remove(player);
+						break;
 					}
 				}
 			}
 		}
+		// Must stay last so the edge checks above compare against the previous
+		// frame.
+		oldFirePrimary = firePrimary;
+		oldFireSecondary = fireSecondary;
 	}
 }
