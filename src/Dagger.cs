@@ -84,10 +84,10 @@ public class Dagger : Weapon {
 									player.DamagePlayer(weaponParent.player, Weapon.WeaponType.Dagger, transform.position, 300);
 								}
 								else if (hadInvisibility) {
-									player.DamagePlayer(weaponParent.player, Weapon.WeaponType.Dagger, transform.position, Mathf.FloorToInt(baseDamage * 2f));
+									player.DamagePlayer(weaponParent.player, Weapon.WeaponType.Dagger, transform.position, baseDamage * 2);
 								}
 								else {
-									player.DamagePlayer(weaponParent.player, Weapon.WeaponType.Dagger, transform.position, Mathf.FloorToInt(baseDamage));
+									player.DamagePlayer(weaponParent.player, Weapon.WeaponType.Dagger, transform.position, baseDamage);
 								}
 								// Only the first qualifying player in list order is hit.
 								break;

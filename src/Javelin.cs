@@ -103,7 +103,7 @@ public class Javelin : Weapon
 							if (cos > cosAngle && targetDirection.magnitude < stabRange)
 							{
 								player.Pushback(transform.forward * 10f);
-								player.DamagePlayer(weaponParent.player, WeaponType.Javelin, transform.position, Mathf.FloorToInt(baseDamage));
+								player.DamagePlayer(weaponParent.player, WeaponType.Javelin, transform.position, baseDamage);
 							}
 						}
 				}
@@ -183,7 +183,7 @@ public class Javelin : Weapon
 
 	void BroadcastPickup()
 	{
-		networkView.RPC("RemotePickup", RPCMode.All, new object[0]);
+		networkView.RPC("RemotePickup", RPCMode.All);
 	}
 
 	[RPC]
@@ -216,7 +216,7 @@ public class Javelin : Weapon
 			{
 				// The thrower is sped up per slowed enemy: with slowMultiplier 0.5 and two enemies
 				// the factor is 1 + 2 * 0.5 = 2.
-				Slow.BroadcastInstansiate(weaponParent.player, 1f + (count) * (1f - slowMultiplier), slowDuration);
+				Slow.BroadcastInstansiate(weaponParent.player, 1f + count * (1f - slowMultiplier), slowDuration);
 				weaponParent.player.IndicateHit();
 			}
 		}
@@ -224,7 +224,7 @@ public class Javelin : Weapon
 
 	private void BroadcastLand(Vector3 position)
 	{
-		networkView.RPC("RemoteLand", RPCMode.All, new object[] { position });
+		networkView.RPC("RemoteLand", RPCMode.All, position);
 	}
 
 	[RPC]
@@ -254,6 +254,6 @@ public class Javelin : Weapon
 	{
 		// Built once a throw, so that a player hit by it is not hurt again.
 		UpdatePlayerList();
-		networkView.RPC("RemoteThrow", RPCMode.All, new object[] { transform.position, transform.forward });
+		networkView.RPC("RemoteThrow", RPCMode.All, transform.position, transform.forward);
 	}
 }

@@ -55,6 +55,6 @@ public class NadeLauncher : Weapon
 		// Keeps only the horizontal part of the player's velocity; the 5 units of upward velocity
 		// give every shot a lob.
 		horizontalSpeed.y = 0;
-		networkView.RPC("RemoteFire", RPCMode.All, new object[] { muzzle.position, transform.forward * projectileSpeed + horizontalSpeed + Vector3.up * 5 });
+		networkView.RPC("RemoteFire", RPCMode.All, muzzle.position, transform.forward * projectileSpeed + horizontalSpeed + Vector3.up * 5);
 	}
 }

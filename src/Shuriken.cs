@@ -210,6 +210,6 @@ public class Shuriken : Weapon
 
 	private void BroadcastBurst(int count)
 	{
-		networkView.RPC("RemoteBurst", RPCMode.All, new object[] { transform.position, transform.forward, count });
+		networkView.RPC("RemoteBurst", RPCMode.All, transform.position, transform.forward, count);
 	}
 }
