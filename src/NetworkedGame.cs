@@ -276,10 +276,10 @@ public class NetworkedGame : MonoBehaviour
 					isServer = false;
 					
 					Application.LoadLevel (1);
-					PlayerInput[] PickUps = (PlayerInput[])FindObjectsOfType (typeof(PlayerInput));
-					foreach (PlayerInput var in PickUps) {
-						Destroy (var.gameObject);
-						Destroy (var);
+					PlayerInput[] players = (PlayerInput[])FindObjectsOfType (typeof(PlayerInput));
+					foreach (PlayerInput player in players) {
+						Destroy (player.gameObject);
+						Destroy (player);
 						localPlayer = null;
 					}
 				}

@@ -303,8 +303,8 @@ public class PlayerInput : MonoBehaviour {
 			if (health <= 0 && !dead) {
 				BroadcastDie(sourcePlayer, weaponIndex);
 				if (sourcePlayer != networkView.viewID) {
-					PlayerInput source_ = NetworkView.Find(sourcePlayer).GetComponent<PlayerInput>();
-					string url = "http://stats.example/stats/register/kill/" + Weapon.Name(weaponIndex) + "/" + Uri.EscapeDataString(source_.name) + "/" + Uri.EscapeDataString(name) + "/" + damage;
+					PlayerInput killer = NetworkView.Find(sourcePlayer).GetComponent<PlayerInput>();
+					string url = "http://stats.example/stats/register/kill/" + Weapon.Name(weaponIndex) + "/" + Uri.EscapeDataString(killer.name) + "/" + Uri.EscapeDataString(name) + "/" + damage;
 					statsPost = new WWW(url);
 				}
 			}

@@ -68,14 +68,14 @@ public class Railgun : AimableWeapon
 		Ray ray = new Ray(muzzle.position - muzzle.forward * 1.2f, muzzle.forward);
 		RaycastHit hitInfo;
 
-		RayBeam ray1 = ((GameObject)Instantiate(rayPrefab,  muzzle.position, Quaternion.identity)).GetComponent<RayBeam>();
+		RayBeam beam = ((GameObject)Instantiate(rayPrefab,  muzzle.position, Quaternion.identity)).GetComponent<RayBeam>();
 		// Without a hit the beam is drawn to the full 500-unit range.
-		ray1.end = muzzle.position + muzzle.transform.forward * 500;
+		beam.end = muzzle.position + muzzle.transform.forward * 500;
 
 		if (Physics.Raycast(ray, out hitInfo, 500f, hitLayers))
 		{
 			Instantiate(bulletImpactPrefab, hitInfo.point, Quaternion.LookRotation(hitInfo.normal));
-			ray1.end = hitInfo.point;
+			beam.end = hitInfo.point;
 
 			// Only layer 9 is treated as a hitbox, and only the shooter's own copy deals damage.
 			if (hitInfo.collider.gameObject.layer == 9 && isLocal)
