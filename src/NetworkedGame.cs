@@ -88,7 +88,7 @@ public class NetworkedGame : MonoBehaviour
     public int levelListEntry;
     bool showLevelList;
 
-    UnityEngine.GUIStyle listStyle;
+    GUIStyle listStyle;
     public Texture2D whiteTexture;
 
     float globalVolume = 1f;
@@ -287,7 +287,7 @@ public class NetworkedGame : MonoBehaviour
 			
 			if (GUI.Button (new Rect (10, 210, 100, 40), "Fullscreen")) {
 				Resolution r = Screen.currentResolution;
-				Screen.SetResolution (r.width, Screen.currentResolution.height, true);
+				Screen.SetResolution (r.width, r.height, true);
 			}
 
 			if (displayGameList) {
@@ -416,7 +416,7 @@ public class NetworkedGame : MonoBehaviour
 
         if (registered)
         {
-            MasterServer.RegisterHost(GAME_NAME, name, string.Concat(gameModeIndex, "@", levelIndex));
+            MasterServer.RegisterHost(GAME_NAME, name, gameModeIndex + "@" + levelIndex);
         }
     }
 

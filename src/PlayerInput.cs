@@ -438,7 +438,7 @@ public class PlayerInput : MonoBehaviour {
 		} else {
 			wobbleParticles.Play();
 		}
-		health = 100;
+		health = maxHealth;
 		motor.canControl = true;
 		
 		if (!isLocal) {
@@ -587,7 +587,7 @@ public class PlayerInput : MonoBehaviour {
 		GUI.DrawTexture(new Rect(center.x - 200, Screen.height - 40, 400, 30), whiteTexture);
 		textColor = new Color(0.7f, 0.1f, 0.1f, 0.7f);
 		GUI.color = textColor;
-		GUI.DrawTexture(new Rect(center.x - 195, Screen.height - 35, 390.0f * ((float)health / 100.0f), 20), whiteTexture);
+		GUI.DrawTexture(new Rect(center.x - 195, Screen.height - 35, 390.0f * ((float)health / maxHealth), 20), whiteTexture);
 		
 		if (damageIndicatorTime > 0) {
 			float scale = Screen.height / 2500.0f;
@@ -718,7 +718,7 @@ public class PlayerInput : MonoBehaviour {
 	 	if (position != Vector3.zero) {
 		 	Vector3 selfPosition = transform.position;
 		 	
-		 	Vector2 relativePosition = new Vector2(selfPosition.x - position.x, transform.position.z - position.z);
+		 	Vector2 relativePosition = new Vector2(selfPosition.x - position.x, selfPosition.z - position.z);
 		 	direction = Mathf.Atan2(relativePosition.y, relativePosition.x) * Mathf.Rad2Deg;
 		 	
 		 	if (direction == 0) {
